@@ -16,6 +16,11 @@ public static class ShellContextMenu
     const uint TPM_RIGHTBUTTON = 0x0002;
     const uint TPM_RETURNCMD = 0x0100;
     const int SW_SHOWNORMAL = 1;
+    const int GWLP_WNDPROC = -4;
+    const uint WM_DRAWITEM = 0x002B;
+    const uint WM_MEASUREITEM = 0x002C;
+    const uint WM_INITMENUPOPUP = 0x0117;
+    const uint WM_MENUCHAR = 0x0120;
 
     /// <summary>
     /// 为 <paramref name="path"/> 弹出外壳菜单，属主为 <paramref name="owner"/>。菜单建好、即将显示时调用
@@ -44,6 +49,8 @@ public static class ShellContextMenu
             GetCursorPos(out var cursor);
             // 属主不在前台时，点菜单外面菜单不会关。
             SetForegroundWindow(owner);
+            // 「发送到」「打开方式」等子菜单在弹出时才由 IContextMenu3 填充，所以菜单显示期间把属主收到的菜单消息转给它。
+            using var forwarding = contextMenu is IContextMenu3 menu3 ? new MenuMessageForwarding(owner, menu3) : null;
             onShown();
             var picked = TrackPopupMenuEx(menu, TPM_RETURNCMD | TPM_RIGHTBUTTON, cursor.X, cursor.Y, owner, IntPtr.Zero);
             if (picked >= FirstCommandId)
@@ -67,6 +74,39 @@ public static class ShellContextMenu
             Marshal.FreeCoTaskMem(pidl);
         }
     }
+
+    /// <summary>子类化属主窗口的窗口过程：菜单消息先交 <see cref="IContextMenu3.HandleMenuMsg2"/>，其余照旧；Dispose 时还原。</summary>
+    sealed class MenuMessageForwarding : IDisposable
+    {
+        readonly IntPtr _owner;
+        readonly IContextMenu3 _menu;
+        readonly WndProc _hook;   // 字段持有委托，菜单显示期间不被回收
+        readonly IntPtr _previous;
+
+        public MenuMessageForwarding(IntPtr owner, IContextMenu3 menu)
+        {
+            _owner = owner;
+            _menu = menu;
+            _hook = Hook;
+            _previous = SetWndProc(owner, Marshal.GetFunctionPointerForDelegate(_hook));
+        }
+
+        IntPtr Hook(IntPtr hwnd, uint message, IntPtr wParam, IntPtr lParam)
+        {
+            if (message is WM_INITMENUPOPUP or WM_DRAWITEM or WM_MEASUREITEM or WM_MENUCHAR
+                && _menu.HandleMenuMsg2(message, wParam, lParam, out var result) == 0)
+                return result;
+            return CallWindowProc(_previous, hwnd, message, wParam, lParam);
+        }
+
+        public void Dispose() => SetWndProc(_owner, _previous);
+
+        static IntPtr SetWndProc(IntPtr hwnd, IntPtr proc) => IntPtr.Size == 8
+            ? SetWindowLongPtr(hwnd, GWLP_WNDPROC, proc)
+            : SetWindowLong(hwnd, GWLP_WNDPROC, (int)proc);
+    }
+
+    delegate IntPtr WndProc(IntPtr hwnd, uint message, IntPtr wParam, IntPtr lParam);
 
     [StructLayout(LayoutKind.Sequential)]
     struct POINT
@@ -113,6 +153,17 @@ public static class ShellContextMenu
         [PreserveSig] int InvokeCommand(ref CMINVOKECOMMANDINFO info);
     }
 
+    /// <summary>IContextMenu3 的虚表依次是 IContextMenu、IContextMenu2 的方法，再是 HandleMenuMsg2；只调用最后这个。</summary>
+    [ComImport, Guid("BCFCE0A0-EC17-11D0-8D10-00A0C90F2719"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    interface IContextMenu3
+    {
+        [PreserveSig] int QueryContextMenu(IntPtr menu, uint indexMenu, uint firstCommand, uint lastCommand, uint flags);
+        [PreserveSig] int InvokeCommand(ref CMINVOKECOMMANDINFO info);
+        [PreserveSig] int GetCommandString(UIntPtr command, uint type, IntPtr reserved, IntPtr name, uint length);
+        [PreserveSig] int HandleMenuMsg(uint message, IntPtr wParam, IntPtr lParam);
+        [PreserveSig] int HandleMenuMsg2(uint message, IntPtr wParam, IntPtr lParam, out IntPtr result);
+    }
+
     [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
     static extern int SHParseDisplayName(string name, IntPtr bindingContext, out IntPtr pidl, uint attributesIn, out uint attributesOut);
 
@@ -133,4 +184,13 @@ public static class ShellContextMenu
 
     [DllImport("user32.dll")]
     static extern bool SetForegroundWindow(IntPtr hwnd);
+
+    [DllImport("user32.dll", EntryPoint = "SetWindowLongPtrW")]
+    static extern IntPtr SetWindowLongPtr(IntPtr hwnd, int index, IntPtr value);
+
+    [DllImport("user32.dll", EntryPoint = "SetWindowLongW")]
+    static extern IntPtr SetWindowLong(IntPtr hwnd, int index, int value);
+
+    [DllImport("user32.dll", EntryPoint = "CallWindowProcW")]
+    static extern IntPtr CallWindowProc(IntPtr previous, IntPtr hwnd, uint message, IntPtr wParam, IntPtr lParam);
 }
