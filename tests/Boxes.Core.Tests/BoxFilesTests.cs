@@ -102,5 +102,10 @@ public class BoxFilesTests : TempDirTest
 
         Assert.Equal([Path.Combine(Root, "moved"), gone], box.MemberPaths);
         Assert.Equal(("gone.txt", false, DateTime.MinValue), (items[1].Name, items[1].Exists, items[1].LastWriteTime));
+
+        var drive = new BoxDefinition();
+        Assert.True(VirtualBoxContents.Add(drive, Path.GetPathRoot(Root)!));
+        Assert.True(VirtualBoxContents.Add(drive, folder));
+        Assert.Equal([Path.GetPathRoot(Root)!, folder], drive.MemberPaths);
     }
 }

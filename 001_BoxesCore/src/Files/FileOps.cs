@@ -62,9 +62,9 @@ public static class FileOps
             if (Directory.Exists(full))
             {
                 try { Directory.Move(full, target); }
-                catch (IOException)
+                catch (IOException) when (OnOtherDrive(full, target))
                 {
-                    // 跨盘不能直接挪目录
+                    // 跨盘不能直接挪目录；同盘失败（里面有文件被占用）时退回复制再删会删到一半，所以不退
                     CopyDirectory(full, target);
                     // Guarded delete: if the source is a reparse point the original is left and
                     // the move still returns true, leaving two copies.
@@ -78,8 +78,9 @@ public static class FileOps
                 {
                     File.Copy(full, target);
                     // Only runs after File.Copy succeeded, so the original is never deleted before
-                    // a copy exists.
-                    File.Delete(full);
+                    // a copy exists; if the original can't be deleted, the copy goes again.
+                    try { File.Delete(full); }
+                    catch { File.Delete(target); throw; }
                 }
             }
             movedTo = target;
@@ -118,9 +119,10 @@ public static class FileOps
             // Case-sensitive check, so changing only case ("a.txt" to "A.txt") is allowed through
             // to the rename.
             if (string.Equals(Path.GetFileName(full), newName, StringComparison.Ordinal)) return false;
-            // The source still exists, so a case-only rename finds itself as a clash and becomes
-            // "A (2).txt".
-            var target = UniquePath(folder, newName);
+            // A case-only rename keeps the name as asked: the source still exists, and on a
+            // case-insensitive file system UniquePath would take it for a clash and give "A (2).txt".
+            var target = string.Equals(Path.GetFileName(full), newName, StringComparison.OrdinalIgnoreCase)
+                ? Path.Combine(folder, newName) : UniquePath(folder, newName);
             if (Directory.Exists(full)) Directory.Move(full, target);
             else File.Move(full, target);
             renamedPath = target;
@@ -159,6 +161,13 @@ public static class FileOps
             if (!File.Exists(candidate) && !Directory.Exists(candidate)) return candidate;
         }
     }
+
+    /// <summary>
+    /// 两个路径是否在不同的盘上。Unix 上所有挂载点共用根“/”，看不出来，按跨盘处理；那里打开的文件也不妨碍改名。
+    /// </summary>
+    static bool OnOtherDrive(string sourcePath, string targetPath)
+        => !OperatingSystem.IsWindows()
+           || !string.Equals(Path.GetPathRoot(sourcePath), Path.GetPathRoot(targetPath), StringComparison.OrdinalIgnoreCase);
 
     /// <summary>整目录复制（<see cref="Directory.Move"/> 跨盘不支持）。不跟过重解析点，免得把链接目标的内容也拷走。</summary>
     static void CopyDirectory(string sourceDir, string targetDir)
