@@ -7,10 +7,9 @@ namespace Boxes.Overlay.Services;
 public sealed class SystemMessageWindow : IDisposable
 {
     /// <summary>
-    /// Parenting to HWND_MESSAGE makes this a message-only window, so it has no visible surface or
-    /// taskbar entry.
+    /// A hidden top-level window (no WS_VISIBLE, so no surface or taskbar entry). It is not parented
+    /// to HWND_MESSAGE: a message-only window gets no broadcasts, and TaskbarCreated is one.
     /// </summary>
-    private const int HWND_MESSAGE = -3;
     private HwndSource? _source;
     private readonly uint _taskbarCreatedMessage;
 
@@ -27,7 +26,7 @@ public sealed class SystemMessageWindow : IDisposable
         var parameters = new HwndSourceParameters("Boxes.SystemMessage")
         {
             Width = 0, Height = 0, PositionX = 0, PositionY = 0,
-            WindowStyle = 0, ParentWindow = new IntPtr(HWND_MESSAGE)
+            WindowStyle = 0
         };
 
         _source = new HwndSource(parameters);
