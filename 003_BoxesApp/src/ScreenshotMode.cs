@@ -99,7 +99,8 @@ public static class ScreenshotMode
         bitmap.Render(window);
 
         // Composites onto an opaque fill so transparent backdrop areas are not written as
-        // transparent pixels in the PNG.
+        // transparent pixels in the PNG. The drawing is in device-independent units, so the
+        // pixel size is divided by the scale again.
         var background = new RenderTargetBitmap(width, height, 96 * dpi, 96 * dpi, PixelFormats.Pbgra32);
         var drawingVisual = new DrawingVisual();
         using (var context = drawingVisual.RenderOpen())
@@ -107,8 +108,8 @@ public static class ScreenshotMode
             context.DrawRectangle(
                 new SolidColorBrush(Color.FromRgb(243, 243, 243)),
                 null,
-                new Rect(0, 0, width, height));
-            context.DrawImage(bitmap, new Rect(0, 0, width, height));
+                new Rect(0, 0, width / dpi, height / dpi));
+            context.DrawImage(bitmap, new Rect(0, 0, width / dpi, height / dpi));
         }
 
         background.Render(drawingVisual);
