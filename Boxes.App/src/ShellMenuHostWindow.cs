@@ -30,7 +30,7 @@ public sealed class ShellMenuHostWindow : Window
         Loaded += OnLoaded;
     }
 
-    private void OnLoaded(object sender, System.Windows.RoutedEventArgs e)
+    private void OnLoaded(object sender, RoutedEventArgs e)
     {
         var ownerHwnd = new System.Windows.Interop.WindowInteropHelper(this).Handle;
         var shown = false;

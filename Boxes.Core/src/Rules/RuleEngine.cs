@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Boxes.Core.Models;
 
 namespace Boxes.Core.Rules;
@@ -9,7 +10,7 @@ public sealed class RuleEngine
     /// Compiled regexes are cached per pattern text; this makes instances unsafe to share across
     /// threads.
     /// </summary>
-    private readonly Dictionary<string, System.Text.RegularExpressions.Regex> _regexCache
+    private readonly Dictionary<string, Regex> _regexCache
         = new(StringComparer.Ordinal);
 
     public RuleDefinition? Match(IReadOnlyList<RuleDefinition> rules, string name, bool isFolder)
@@ -27,7 +28,7 @@ public sealed class RuleEngine
         return best;
     }
 
-    private System.Text.RegularExpressions.Regex GetRegex(string pattern)
+    private Regex GetRegex(string pattern)
     {
         if (!_regexCache.TryGetValue(pattern, out var rx))
             _regexCache[pattern] = rx = Wildcard.ToRegex(pattern);

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security;
+using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -112,7 +113,7 @@ public static class BoxTheme
         // 1) 桌面壁纸 API
         try
         {
-            var sb = new System.Text.StringBuilder(512);
+            var sb = new StringBuilder(512);
             const int SPI_GETDESKWALLPAPER = 0x0073;
             // The buffer capacity is passed as its length in characters. A nonzero return means
             // success.
@@ -148,5 +149,5 @@ public static class BoxTheme
     }
 
     [DllImport("user32.dll", EntryPoint = "SystemParametersInfoW", CharSet = CharSet.Unicode)]
-    private static extern int SystemParametersInfoW(int uiAction, int uiParam, System.Text.StringBuilder pvParam, int fWinIni);
+    private static extern int SystemParametersInfoW(int uiAction, int uiParam, StringBuilder pvParam, int fWinIni);
 }
