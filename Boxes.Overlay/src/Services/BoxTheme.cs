@@ -128,7 +128,7 @@ public static class BoxTheme
         try
         {
             using var key = Registry.CurrentUser.OpenSubKey(@"Control Panel\Desktop");
-            if (key?.GetValue("WallPaper") is string p1 && !string.IsNullOrWhiteSpace(p1) && File.Exists(p1)) return p1;
+            if (key?.GetValue("WallPaper") is string fromRegistry && !string.IsNullOrWhiteSpace(fromRegistry) && File.Exists(fromRegistry)) return fromRegistry;
         }
         catch (SecurityException) { }
         catch (UnauthorizedAccessException) { }
